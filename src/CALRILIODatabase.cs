@@ -267,7 +267,7 @@ namespace CALRILIO
 			int data = 0;
 			switch (type)
 			{
-				case Constants.SyncType.trans:
+				case Constants.SyncType.transaction:
 					data = database.ExecuteAsync("UPDATE POS_Txn SET Sent = 1 WHERE [UID] = ?", uid).Result;
 					break;
 				case Constants.SyncType.session:

@@ -4,7 +4,6 @@ using DataLayer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
-using UtObjectsProcessor;
 using System.Windows.Input;
 using CALRILIO;
 using System.Collections.ObjectModel;
@@ -103,9 +102,10 @@ namespace CALRILIO
 		{
 			IsBusy = true;
 
-			AppointmentList.Clear();
 			{
 				var appointments = await App.Database.GetAppointmentsCLOCKINByLogin();
+				// Cleared after the query, so a load and a refresh that overlap list each row once.
+				AppointmentList.Clear();
 				foreach (var row in appointments)
 				{
 					AppointmentList.Add(row);
@@ -128,9 +128,9 @@ namespace CALRILIO
 		{
 			IsBusy = true;
 
-			AppointmentList.Clear();
 			{
 				var appointments = await App.Database.GetAppointmentsCLOCKINByLogin();
+				AppointmentList.Clear();
 				foreach (var row in appointments)
 				{
 					AppointmentList.Add(row);

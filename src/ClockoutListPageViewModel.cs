@@ -89,7 +89,11 @@ namespace CALRILIO
 		async Task ExecuteDoSelection()
 		{
 			if (!await NavigationService.DisplayAlert(this, "Proceed to Clock-Out?"))
+			{
+				// Cleared on No as well, so the same call can be picked again.
+				SelectedItem = null;
 				return;
+			}
 
 			IsBusy = true;
 
@@ -173,9 +177,10 @@ namespace CALRILIO
 		{
 			IsBusy = true;
 
-			AppointmentList.Clear();
 			{
 				var appointments = await App.Database.GetAppointmentsCLOCKOUTByLogin();
+				// Cleared after the query, so a load and a refresh that overlap list each row once.
+				AppointmentList.Clear();
 				foreach (var row in appointments)
 				{
 					AppointmentList.Add(row);
@@ -195,8 +200,8 @@ namespace CALRILIO
 		}
 
 		/// <summary>
-		/// Unlike the refresh, this does not clear the list first, so calling it again appends
-		/// duplicates.
+		/// Like the refresh, this clears the list once the query returns, so calling it again lists
+		/// each row once.
 		/// </summary>
 		async Task LoadAppointments()
 		{
@@ -204,6 +209,7 @@ namespace CALRILIO
 
 			{
 				var appointments = await App.Database.GetAppointmentsCLOCKOUTByLogin();
+				AppointmentList.Clear();
 				foreach (var row in appointments)
 				{
 					AppointmentList.Add(row);

@@ -169,7 +169,7 @@ namespace CALRILIO
 			if (sessCount > sessEndCount)
 			{
 				POS_Sess pss = await App.Database.GetPosSessAsync();
-				UserModel usr = await App.Database.GetUserSessAsync(pss.UserID.ToString());
+				POS_U usr = await App.Database.GetUserSessAsync(pss.UserID.ToString());
 
 				return usr.Login.ToString();
 			}

@@ -72,7 +72,7 @@ namespace CALRILIO
 
         async Task doSync()
         {
-            await SyncMaster.GetTransDataAsync(Constants.SyncType.trans);
+            await SyncMaster.GetTransDataAsync(Constants.SyncType.transaction);
 
             // Tracks are sent without waiting, so getUIData can finish before they are done, and
             // errors from that send do not reach this caller.

@@ -41,11 +41,11 @@ namespace CALRILIO
             switch (type)
             {
                 case Constants.GetDataType.CheckConn:
-                    url = "https://server.example/esplus.asmx/CheckLink2Svr";
+                    url = Constants.ServerUrl + "/esplus.asmx/CheckLink2Svr";
                     jsonData = GetSODData(type);
                     break;
                 case Constants.GetDataType.GetDeviceID:
-                    url = "https://server.example/esplus.asmx/CheckDevID";
+                    url = Constants.ServerUrl + "/esplus.asmx/CheckDevID";
                     jsonData = GetSODData(type);
                     break;
             }
@@ -80,8 +80,7 @@ namespace CALRILIO
         public static async Task<bool> GetDataAsync(Constants.GetDataType type)
         {
             JObject result = new JObject();
-            // Failures inside SODSync are rethrown, so callers see exceptions rather than a false
-            // result.
+            // SODSync returns false on any failure, so callers can report it.
             return await SODSync(GetSODData(type), type);
         }
 
@@ -177,7 +176,7 @@ namespace CALRILIO
                 ResponseJson result = new ResponseJson();
                 result.UID = new List<string>();
 
-                string url = "https://server.example/esplus.asmx/sync";
+                string url = Constants.ServerUrl + "/esplus.asmx/sync";
 
                 HttpClient client = new HttpClient(new NativeMessageHandler());
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
@@ -231,7 +230,7 @@ namespace CALRILIO
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
 
                 var sod_content = new StringContent(jsonObject.ToString(), Encoding.UTF8, "application/json");
-                var response = await client.PostAsync("https://server.example/esplus.asmx/GetJson", sod_content);
+                var response = await client.PostAsync(Constants.ServerUrl + "/esplus.asmx/GetJson", sod_content);
 
                 string _content = await response.Content.ReadAsStringAsync();
                 // The "d" value is a JSON string that is deserialized below into the wrapper type
@@ -242,7 +241,7 @@ namespace CALRILIO
                 {
                     case Constants.GetDataType.Appointments:
                         var appointments = JsonConvert.DeserializeObject<Appointments>(result);
-                        // A null list in the response throws here and is rethrown to the caller.
+                        // A null list in the response throws here and is reported as false.
                         if (appointments.appointments.Count > 0)
                         {
                             foreach (var row in appointments.appointments)
@@ -323,9 +322,9 @@ namespace CALRILIO
             }
             catch (Exception ex)
             {
-                // Rethrows unchanged, so GetDataAsync never returns false; it either returns true
-                // or throws.
-                throw;
+                // Any failure (no connection, an answer that is not the table's JSON) is reported
+                // as false, and GetDataAsync hands that on.
+                return false;
             }
 
             return await Task.FromResult(true);

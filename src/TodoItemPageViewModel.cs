@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CALRILIO.Cards;
+using Cards;
 using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
