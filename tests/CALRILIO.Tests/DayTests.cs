@@ -1,0 +1,209 @@
+using System.IO;
+using System.Linq;
+using SQLite;
+using Xunit;
+
+namespace CALRILIO.Tests
+{
+    /// <summary>
+    /// The main page, end of day, manual sync and location, through the phone and the server
+    /// stand-in.
+    /// </summary>
+    public class DayTests
+    {
+        static void ClockIn(PhoneDriver phone, string client)
+        {
+            phone.Send("tap CLOCK-IN");
+            phone.WaitFor("* " + client);
+            phone.Send("tap " + client);
+            phone.WaitFor("[PANIC ALARM]");
+            phone.Send("tap CLOCK-IN");
+            phone.WaitFor("Are you sure you want to Clock-In?");
+            phone.Send("tap Yes");
+        }
+
+        static SQLiteConnection PhoneDatabase(PhoneDriver phone)
+        {
+            return new SQLiteConnection(Path.Combine(phone.DataFolder, "CALRILIO.db3"));
+        }
+
+        static void WaitSent(PhoneDriver phone, SQLiteConnection db, string table)
+        {
+            phone.WaitUntil(() => db.ExecuteScalar<int>("SELECT COUNT(*) FROM " + table + " WHERE Sent = 0") == 0, table + " to be marked sent");
+        }
+
+        [Fact]
+        public void MainPage_ShowsTheSessionsTotals_AndSendsAndMarksThePendingRows()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                var screen = phone.WaitFor("Clock-in/out: 0");
+                Assert.Contains("Welcome Ann Smith", screen);
+                Assert.Contains("Hours Accrued: 0hrs", screen);
+
+                ClockIn(phone, "Edith White");
+                phone.WaitFor("Hours Accrued: 1hrs");
+                phone.WaitFor("Clock-in/out: 1");
+
+                phone.WaitUntil(() => server.Kept("transaction").Count == 1 && server.Kept("session").Count == 1, "the rows to reach the server");
+                using (var db = PhoneDatabase(phone))
+                {
+                    WaitSent(phone, db, "POS_Txn");
+                    WaitSent(phone, db, "POS_Sess");
+                }
+            }
+        }
+
+        [Fact]
+        public void Location_ShowsTheGpsError_AndTheMainPageSendsSavedTracks()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                phone.WaitFor("GPS Error: ");
+                using (var db = PhoneDatabase(phone))
+                {
+                    db.Insert(new POS_Tracking { UID = "track-1", Lat = 53.8, Lon = -1.55, CreatedOn = Constants.getDate() });
+                    ClockIn(phone, "Mary Brown");
+
+                    phone.WaitUntil(() => server.Kept("tracks").Any(t => (string)t["UID"] == "track-1"), "the track to reach the server");
+                    WaitSent(phone, db, "POS_Tracking");
+                }
+            }
+        }
+
+        [Fact]
+        public void EndOfDay_ShowsTheDay_AndWarnsOfAnOpenCall()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                ClockIn(phone, "Mary Brown");
+                phone.WaitFor("Clock-in/out: 1");
+                phone.Send("tap END OF DAY");
+                var screen = phone.WaitFor("[SIGN OUT]");
+                Assert.Contains("-- You logged-in: ", screen);
+                Assert.Contains("Hours Worked:\n0.75 hrs", screen.Replace("\r", ""));
+                Assert.Contains("Clock IN/OUT:\n1", screen.Replace("\r", ""));
+
+                phone.Send("tap SIGN OUT");
+                phone.WaitFor("You haven't completely Clocked-out all your calls");
+                phone.Send("tap OK");
+                Assert.StartsWith("==== End Of Day ====", phone.WaitFor("[SIGN OUT]"));
+                Assert.Empty(server.Kept("sessionEnd"));
+            }
+        }
+
+        [Fact]
+        public void SignOut_EndsTheSession_AndTheNextLoginStartsANewOne()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                phone.Send("tap END OF DAY");
+                phone.WaitFor("[SIGN OUT]");
+                phone.Send("tap SIGN OUT");
+                phone.WaitFor("Do you want to SIGN-OUT?");
+                phone.Send("tap Yes");
+                phone.WaitFor("==== Login ====");
+
+                phone.WaitUntil(() => server.Kept("sessionEnd").Count == 1, "the session end to reach the server");
+                var first = (string)server.Kept("session").Single()["UID"];
+                Assert.Equal(first, (string)server.Kept("sessionEnd").Single()["SessionUID"]);
+
+                phone.Login("1001", "1234");
+                phone.WaitFor("Sync Complete");
+                phone.WaitFor("Welcome Ann Smith");
+                phone.WaitUntil(() => server.Kept("session").Count == 2, "the new session to reach the server");
+                Assert.NotEqual(first, (string)server.Kept("session").Last()["UID"]);
+            }
+        }
+
+        [Fact]
+        public void SignOut_ServerDown_StillEndsTheSessionOnThePhone()
+        {
+            var server = PhoneDriver.StartServer();
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                phone.WaitUntil(() => server.Kept("session").Count == 1, "the session to reach the server");
+                server.Dispose();
+                phone.Send("tap END OF DAY");
+                phone.WaitFor("[SIGN OUT]");
+                phone.Send("tap SIGN OUT");
+                phone.WaitFor("Do you want to SIGN-OUT?");
+                phone.Send("tap Yes");
+                phone.WaitFor("==== Login ====");
+
+                Assert.Empty(server.Kept("sessionEnd"));
+                using (var db = PhoneDatabase(phone))
+                {
+                    Assert.Equal(0, db.ExecuteScalar<int>("SELECT Sent FROM POS_SessE"));
+                }
+            }
+        }
+
+        [Fact]
+        public void ManualSync_ReloadsTheCallsFromTheServer()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                phone.Send("tap CLOCK-IN");
+                phone.WaitFor("* John Green");
+                phone.Send("tap John Green");
+                phone.WaitFor("[DELETE FROM MY LIST]");
+                phone.Send("tap DELETE FROM MY LIST");
+                phone.WaitFor("Are you sure you want to delete this client call?");
+                phone.Send("tap Yes");
+                phone.WaitFor("* Edith White");
+                phone.Send("back");
+
+                phone.Send("tap MANUAL SYNC");
+                foreach (var step in new[] { "Connection to Server Successful", "Device Registered", "Appointments Loaded", "Clients Loaded", "Sync Complete" })
+                {
+                    phone.WaitFor(step);
+                }
+                phone.Send("tap CLOCK-IN");
+                phone.WaitFor("* John Green");
+            }
+        }
+
+        [Fact]
+        public void ManualSync_RefusedByTheServer_ClearsNothing()
+        {
+            using (var server = PhoneDriver.StartServer())
+            {
+                string data;
+                using (var phone = new PhoneDriver(server.Url))
+                {
+                    phone.FirstLogin();
+                    data = phone.DataFolder;
+                    phone.Quit();
+                }
+                using (var phone = new PhoneDriver(server.Url, data, "DEV-9999"))
+                {
+                    phone.WaitFor("[Login]");
+                    phone.Login("1001", "1234");
+                    phone.WaitFor("[MANUAL SYNC]");
+                    phone.Send("tap MANUAL SYNC");
+                    phone.WaitFor("Unregistered Device");
+                    server.Dispose();
+                    phone.Send("tap MANUAL SYNC");
+                    phone.WaitFor("No Connection to Server");
+
+                    phone.Send("tap CLOCK-IN");
+                    phone.WaitFor("* Edith White");
+                    phone.Send("look");
+                    Assert.Equal(3, PhoneDriver.Count(phone.WaitFor("==== My Clients ===="), "* "));
+                }
+            }
+        }
+    }
+}
