@@ -4,6 +4,7 @@
 //   type LABEL=TEXT   the entry or editor with that label or placeholder
 //   back              the phone's back button
 //   quit
+// Any other line only prints the page again.
 // Settings come from the environment: CALRILIO_SERVER (the company server's address),
 // CALRILIO_DATA (the phone's data folder), CALRILIO_DEVICE (the device id) and CALRILIO_GPS
 // ("lat,lon", the device's position fix).

@@ -73,10 +73,10 @@ namespace Phone
                     }
                     return;
                 case Entry entry:
-                    text.AppendLine(entry.Placeholder + " = " + entry.Text);
+                    text.AppendLine((entry.Placeholder + " = " + entry.Text).Trim());
                     return;
                 case Editor editor:
-                    text.AppendLine(editor.Placeholder + " = " + editor.Text);
+                    text.AppendLine((editor.Placeholder + " = " + editor.Text).Trim());
                     return;
                 case Button button:
                     text.AppendLine("[" + button.Text + "]");

@@ -11,17 +11,6 @@ namespace CALRILIO.Tests
     /// </summary>
     public class DayTests
     {
-        static void ClockIn(PhoneDriver phone, string client)
-        {
-            phone.Send("tap CLOCK-IN");
-            phone.WaitFor("* " + client);
-            phone.Send("tap " + client);
-            phone.WaitFor("[PANIC ALARM]");
-            phone.Send("tap CLOCK-IN");
-            phone.WaitFor("Are you sure you want to Clock-In?");
-            phone.Send("tap Yes");
-        }
-
         static SQLiteConnection PhoneDatabase(PhoneDriver phone)
         {
             return new SQLiteConnection(Path.Combine(phone.DataFolder, "CALRILIO.db3"));
@@ -43,9 +32,8 @@ namespace CALRILIO.Tests
                 Assert.Contains("Welcome Ann Smith", screen);
                 Assert.Contains("Hours Accrued: 0hrs", screen);
 
-                ClockIn(phone, "Edith White");
+                phone.ClockIn("Edith White");
                 phone.WaitFor("Hours Accrued: 1hrs");
-                phone.WaitFor("Clock-in/out: 1");
 
                 phone.WaitUntil(() => server.Kept("transaction").Count == 1 && server.Kept("session").Count == 1, "the rows to reach the server");
                 using (var db = PhoneDatabase(phone))
@@ -67,7 +55,7 @@ namespace CALRILIO.Tests
                 using (var db = PhoneDatabase(phone))
                 {
                     db.Insert(new POS_Tracking { UID = "track-1", Lat = 53.8, Lon = -1.55, CreatedOn = Constants.getDate() });
-                    ClockIn(phone, "Mary Brown");
+                    phone.ClockIn("Mary Brown");
 
                     phone.WaitUntil(() => server.Kept("tracks").Any(t => (string)t["UID"] == "track-1"), "the track to reach the server");
                     WaitSent(phone, db, "POS_Tracking");
@@ -82,8 +70,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                ClockIn(phone, "Mary Brown");
-                phone.WaitFor("Clock-in/out: 1");
+                phone.ClockIn("Mary Brown");
                 phone.Send("tap END OF DAY");
                 var screen = phone.WaitFor("[SIGN OUT]");
                 Assert.Contains("-- You logged-in: ", screen);
@@ -105,12 +92,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                phone.Send("tap END OF DAY");
-                phone.WaitFor("[SIGN OUT]");
-                phone.Send("tap SIGN OUT");
-                phone.WaitFor("Do you want to SIGN-OUT?");
-                phone.Send("tap Yes");
-                phone.WaitFor("==== Login ====");
+                phone.SignOut();
 
                 phone.WaitUntil(() => server.Kept("sessionEnd").Count == 1, "the session end to reach the server");
                 var first = (string)server.Kept("session").Single()["UID"];
@@ -133,12 +115,7 @@ namespace CALRILIO.Tests
                 phone.FirstLogin();
                 phone.WaitUntil(() => server.Kept("session").Count == 1, "the session to reach the server");
                 server.Dispose();
-                phone.Send("tap END OF DAY");
-                phone.WaitFor("[SIGN OUT]");
-                phone.Send("tap SIGN OUT");
-                phone.WaitFor("Do you want to SIGN-OUT?");
-                phone.Send("tap Yes");
-                phone.WaitFor("==== Login ====");
+                phone.SignOut();
 
                 Assert.Empty(server.Kept("sessionEnd"));
                 using (var db = PhoneDatabase(phone))
@@ -155,10 +132,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                phone.Send("tap CLOCK-IN");
-                phone.WaitFor("* John Green");
-                phone.Send("tap John Green");
-                phone.WaitFor("[DELETE FROM MY LIST]");
+                phone.OpenClient("John Green");
                 phone.Send("tap DELETE FROM MY LIST");
                 phone.WaitFor("Are you sure you want to delete this client call?");
                 phone.Send("tap Yes");
@@ -180,14 +154,7 @@ namespace CALRILIO.Tests
         {
             using (var server = PhoneDriver.StartServer())
             {
-                string data;
-                using (var phone = new PhoneDriver(server.Url))
-                {
-                    phone.FirstLogin();
-                    data = phone.DataFolder;
-                    phone.Quit();
-                }
-                using (var phone = new PhoneDriver(server.Url, data, "DEV-9999"))
+                using (var phone = new PhoneDriver(server.Url, PhoneDriver.WithOpenSession(server), "DEV-9999"))
                 {
                     phone.WaitFor("[Login]");
                     phone.Login("1001", "1234");

@@ -67,14 +67,7 @@ namespace CALRILIO.Tests
         {
             using (var server = PhoneDriver.StartServer())
             {
-                string data;
-                using (var phone = new PhoneDriver(server.Url))
-                {
-                    phone.FirstLogin();
-                    data = phone.DataFolder;
-                    phone.Quit();
-                }
-                using (var phone = new PhoneDriver(PhoneDriver.NoServer(), data))
+                using (var phone = new PhoneDriver(PhoneDriver.NoServer(), PhoneDriver.WithOpenSession(server)))
                 {
                     phone.WaitFor("[Login]");
                     phone.Login("1002", "5678");

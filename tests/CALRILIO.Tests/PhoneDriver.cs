@@ -171,6 +171,55 @@ namespace CALRILIO.Tests
             WaitFor("Clock-in/out:");
         }
 
+        /// <summary>
+        /// From the main page, opens the client's call from My Clients.
+        /// </summary>
+        public string OpenClient(string client)
+        {
+            Send("tap CLOCK-IN");
+            WaitFor("* " + client);
+            Send("tap " + client);
+            return WaitFor("[PANIC ALARM]");
+        }
+
+        /// <summary>
+        /// From the main page, clocks in to the client's call, the session's first.
+        /// </summary>
+        public void ClockIn(string client)
+        {
+            OpenClient(client);
+            Send("tap CLOCK-IN");
+            WaitFor("Are you sure you want to Clock-In?");
+            Send("tap Yes");
+            WaitFor("Clock-in/out: 1");
+        }
+
+        /// <summary>
+        /// From the main page, signs out at the end of the day.
+        /// </summary>
+        public void SignOut()
+        {
+            Send("tap END OF DAY");
+            WaitFor("[SIGN OUT]");
+            Send("tap SIGN OUT");
+            WaitFor("Do you want to SIGN-OUT?");
+            Send("tap Yes");
+            WaitFor("==== Login ====");
+        }
+
+        /// <summary>
+        /// A phone's data folder where Ann logged in and her session is still open.
+        /// </summary>
+        public static string WithOpenSession(CompanyServer server)
+        {
+            using (var phone = new PhoneDriver(server.Url))
+            {
+                phone.FirstLogin();
+                phone.Quit();
+                return phone.DataFolder;
+            }
+        }
+
         public void Quit()
         {
             Send("quit");

@@ -9,23 +9,6 @@ namespace CALRILIO.Tests
     /// </summary>
     public class VisitTests
     {
-        static string OpenClient(PhoneDriver phone, string client)
-        {
-            phone.Send("tap CLOCK-IN");
-            phone.WaitFor("* " + client);
-            phone.Send("tap " + client);
-            return phone.WaitFor("[PANIC ALARM]");
-        }
-
-        static void ClockIn(PhoneDriver phone, string client)
-        {
-            OpenClient(phone, client);
-            phone.Send("tap CLOCK-IN");
-            phone.WaitFor("Are you sure you want to Clock-In?");
-            phone.Send("tap Yes");
-            phone.WaitFor("Clock-in/out: 1");
-        }
-
         [Fact]
         public void MyClients_ListsEachOfTheWorkersUnclockedCallsOnce()
         {
@@ -52,7 +35,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                var screen = OpenClient(phone, "Mary Brown");
+                var screen = phone.OpenClient("Mary Brown");
 
                 foreach (var shown in new[] { "==== Client Details ====", "12 High Street", "Headingley", "LS6 1AA",
                     "Client ID: 101 | Daily", "Phone: 0113 496 0101 | KSC: KS-4411", "Frequency: Daily",
@@ -70,7 +53,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                OpenClient(phone, "Mary Brown");
+                phone.OpenClient("Mary Brown");
                 phone.Send("tap CLOCK-IN");
                 phone.WaitFor("Are you sure you want to Clock-In?");
                 phone.Send("tap No");
@@ -106,7 +89,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                ClockIn(phone, "Mary Brown");
+                phone.ClockIn("Mary Brown");
                 phone.Send("tap CLOCK-OUT");
                 phone.WaitFor("* Mary Brown");
                 phone.Send("type Additional notes...=Ate well");
@@ -141,7 +124,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                OpenClient(phone, "John Green");
+                phone.OpenClient("John Green");
                 phone.Send("tap DELETE FROM MY LIST");
                 phone.WaitFor("Are you sure you want to delete this client call?");
                 phone.Send("tap No");
@@ -163,7 +146,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                OpenClient(phone, "Mary Brown");
+                phone.OpenClient("Mary Brown");
                 phone.Send("tap LISTEN");
                 phone.WaitFor("[speaks] Mary Brown Morning call: breakfast and medication");
             }
@@ -176,7 +159,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                OpenClient(phone, "Mary Brown");
+                phone.OpenClient("Mary Brown");
                 phone.Send("tap PANIC ALARM");
                 phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
                 phone.Send("tap Yes");
@@ -199,7 +182,7 @@ namespace CALRILIO.Tests
             using (var phone = new PhoneDriver(server.Url))
             {
                 phone.FirstLogin();
-                OpenClient(phone, "Mary Brown");
+                phone.OpenClient("Mary Brown");
                 phone.Send("tap GET DIRECTIONS");
                 phone.WaitFor("Are you sure you want to Navigate to address?");
                 phone.Send("tap Yes");
