@@ -10,7 +10,7 @@ namespace CALRILIO
     {
         const string AlertTitle = "CALRILIO";
 
-        static Page MainPage
+        static Page RootPage
         {
             get { return Application.Current.MainPage; }
         }
@@ -20,12 +20,12 @@ namespace CALRILIO
         /// </summary>
         public static Task<bool> DisplayAlert(BaseViewModel model, string message)
         {
-            return MainPage.DisplayAlert(AlertTitle, message, "Yes", "No");
+            return RootPage.DisplayAlert(AlertTitle, message, "Yes", "No");
         }
 
         public static Task DisplayMsg(BaseViewModel model, string message)
         {
-            return MainPage.DisplayAlert(AlertTitle, message, "OK");
+            return RootPage.DisplayAlert(AlertTitle, message, "OK");
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace CALRILIO
         /// </summary>
         public static Task<string> DisplayActionSheet(BaseViewModel model, string title, params string[] buttons)
         {
-            return MainPage.DisplayActionSheet(title, "Cancel", null, buttons);
+            return RootPage.DisplayActionSheet(title, "Cancel", null, buttons);
         }
 
         /// <summary>
@@ -41,17 +41,17 @@ namespace CALRILIO
         /// </summary>
         public static Task PushAsync(BaseViewModel model)
         {
-            return MainPage.Navigation.PushAsync(SimpleIoC.GetPage(model));
+            return RootPage.Navigation.PushAsync(SimpleIoC.GetPage(model));
         }
 
         public static Task PopAsync()
         {
-            return MainPage.Navigation.PopAsync();
+            return RootPage.Navigation.PopAsync();
         }
 
         public static void PopToRoot()
         {
-            MainPage.Navigation.PopToRootAsync();
+            RootPage.Navigation.PopToRootAsync();
         }
 
         /// <summary>
