@@ -80,22 +80,22 @@ namespace Phone
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
                 var buttons = args.Accept == null ? new[] { args.Cancel } : new[] { args.Accept, args.Cancel };
-                Open(new Dialog
+                dialog = new Dialog
                 {
                     Title = args.Title,
                     Message = args.Message,
                     Buttons = buttons,
                     Answer = answer => args.SetResult(answer == args.Accept)
-                });
+                };
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) =>
             {
-                Open(new Dialog
+                dialog = new Dialog
                 {
                     Title = args.Title,
                     Buttons = args.Buttons.Concat(new[] { args.Destruction, args.Cancel }).Where(b => b != null).ToArray(),
                     Answer = answer => args.SetResult(answer)
-                });
+                };
             });
 
             var server = Environment.GetEnvironmentVariable("CALRILIO_SERVER");
@@ -136,11 +136,6 @@ namespace Phone
             DependencyService.RegisterSingleton<ITextToSpeech>(new TextToSpeech());
         }
 
-        void Open(Dialog opened)
-        {
-            dialog = opened;
-        }
-
         void Input(string line)
         {
             var space = line.IndexOf(' ');
@@ -157,7 +152,11 @@ namespace Phone
                     done = dialog == null && equals > 0 && Screen.Type(app.MainPage, rest.Substring(0, equals), rest.Substring(equals + 1));
                     break;
                 case "back":
-                    done = dialog != null ? Answer(dialog.Buttons.Last()) : app.MainPage.SendBackButtonPressed() || true;
+                    if (dialog == null)
+                    {
+                        app.MainPage.SendBackButtonPressed();
+                    }
+                    done = dialog == null || Answer(dialog.Buttons.Last());
                     break;
                 default:
                     done = false;
