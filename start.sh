@@ -2,7 +2,8 @@
 # Starts the company server stand-in and the stand-in phone with the app pointed at it.
 # Type into the phone: tap TEXT, type LABEL=TEXT, back, quit.
 # Settings: CALRILIO_PORT (server port, 5080), CALRILIO_DATA (phone data folder, ./phone-data),
-# CALRILIO_DEVICE (device id), CALRILIO_GPS ("lat,lon", the phone's position fix).
+# CALRILIO_DEVICE (device id), CALRILIO_GPS ("lat,lon", the device's position fix), CALRILIO_DENY
+# (the permissions denied: location, camera).
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build stubs/Phone/Phone.csproj -v q -nologo >&2

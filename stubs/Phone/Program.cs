@@ -6,14 +6,12 @@
 //   quit
 // Any other line only prints the page again.
 // Settings come from the environment: CALRILIO_SERVER (the company server's address),
-// CALRILIO_DATA (the phone's data folder), CALRILIO_DEVICE (the device id) and CALRILIO_GPS
-// ("lat,lon", the device's position fix).
+// CALRILIO_DATA (the phone's data folder) and CALRILIO_DEVICE (the device id); the device's own
+// features (stubs/Essentials, stubs/Libraries) read CALRILIO_GPS, CALRILIO_DENY and CALRILIO_PHOTO.
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using CALRILIO;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -105,14 +103,6 @@ namespace Phone
             }
 
             app = new App();
-
-            var gps = Environment.GetEnvironmentVariable("CALRILIO_GPS");
-            if (!string.IsNullOrEmpty(gps))
-            {
-                var fix = gps.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-                App.IPos = new Location(fix[0], fix[1]);
-            }
-
             app.SendStart();
             // The screen is looked at ten times a second, for what the app changes off the UI thread.
             screenTimer = new System.Threading.Timer(_ => ui.Invoke(() => { }), null, 100, 100);

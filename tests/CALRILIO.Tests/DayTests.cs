@@ -45,19 +45,21 @@ namespace CALRILIO.Tests
         }
 
         [Fact]
-        public void Location_ShowsTheGpsError_AndTheMainPageSendsSavedTracks()
+        public void Location_ShowsTheDevicesFix_AndAClockInSendsTheTrackersTracks()
         {
             using (var server = PhoneDriver.StartServer())
-            using (var phone = new PhoneDriver(server.Url))
+            using (var phone = new PhoneDriver(server.Url, PhoneDriver.WithOpenSession(server)))
             {
-                phone.FirstLogin();
-                phone.WaitFor("GPS Error: ");
+                // The start-of-day sync clears the tracks, so this is a phone restarted mid-day,
+                // whose tracker saved the fix at start.
+                phone.WaitFor("[Login]");
+                phone.Login("1001", "1234");
+                phone.WaitFor("Location: 53.8008, -1.5491 |");
+                phone.ClockIn("Mary Brown");
+
+                phone.WaitUntil(() => server.Kept("tracks").Any(t => (double)t["Lat"] == 53.8008 && (double)t["Lon"] == -1.5491), "a track to reach the server");
                 using (var db = PhoneDatabase(phone))
                 {
-                    db.Insert(new POS_Tracking { UID = "track-1", Lat = 53.8, Lon = -1.55, CreatedOn = Constants.getDate() });
-                    phone.ClockIn("Mary Brown");
-
-                    phone.WaitUntil(() => server.Kept("tracks").Any(t => (string)t["UID"] == "track-1"), "the track to reach the server");
                     WaitSent(phone, db, "POS_Tracking");
                 }
             }
@@ -154,7 +156,7 @@ namespace CALRILIO.Tests
         {
             using (var server = PhoneDriver.StartServer())
             {
-                using (var phone = new PhoneDriver(server.Url, PhoneDriver.WithOpenSession(server), "DEV-9999"))
+                using (var phone = new PhoneDriver(server.Url, PhoneDriver.WithOpenSession(server), "CALRILIO_DEVICE=DEV-9999"))
                 {
                     phone.WaitFor("[Login]");
                     phone.Login("1001", "1234");

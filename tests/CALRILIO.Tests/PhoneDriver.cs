@@ -25,7 +25,11 @@ namespace CALRILIO.Tests
 
         public string DataFolder { get; }
 
-        public PhoneDriver(string serverUrl, string dataFolder = null, string device = null)
+        /// <summary>
+        /// Starts the phone with its position fix at Leeds; each of the settings ("NAME=value")
+        /// sets or overrides one of the phone's.
+        /// </summary>
+        public PhoneDriver(string serverUrl, string dataFolder = null, params string[] settings)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("calrilio-phone").FullName;
             var config = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
@@ -39,9 +43,10 @@ namespace CALRILIO.Tests
             start.Environment["CALRILIO_SERVER"] = serverUrl;
             start.Environment["CALRILIO_DATA"] = DataFolder;
             start.Environment["CALRILIO_GPS"] = "53.8008,-1.5491";
-            if (device != null)
+            foreach (var setting in settings)
             {
-                start.Environment["CALRILIO_DEVICE"] = device;
+                var equals = setting.IndexOf('=');
+                start.Environment[setting.Substring(0, equals)] = setting.Substring(equals + 1);
             }
             process = new Process { StartInfo = start };
             process.OutputDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); } };

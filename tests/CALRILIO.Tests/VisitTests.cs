@@ -153,7 +153,7 @@ namespace CALRILIO.Tests
         }
 
         [Fact]
-        public void PanicAlarm_AsksTheReason_AndGoesOnToTheSms()
+        public void PanicAlarm_SendsNothingOnCancel_AndOpensTheSmsWithTheReason()
         {
             using (var server = PhoneDriver.StartServer())
             using (var phone = new PhoneDriver(server.Url))
@@ -164,19 +164,24 @@ namespace CALRILIO.Tests
                 phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
                 phone.Send("tap Yes");
                 phone.WaitFor("[Client Injured] [Client Deceased] [Client Fell] [Cancel]");
+                phone.Send("tap Cancel");
+                phone.WaitFor("[PANIC ALARM]");
+                phone.Send("tap PANIC ALARM");
+                phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
+                phone.Send("tap Yes");
+                phone.WaitFor("[Client Injured] [Client Deceased] [Client Fell] [Cancel]");
                 phone.Send("tap Client Fell");
-                phone.Send("look");
-                phone.WaitFor("==== Client Details ====");
+                phone.WaitFor("Panic Alarm Sent at ");
 
-                // The SMS composer is Xamarin.Essentials', which cannot run here: SendSms swallows
-                // its failure, so no confirmation shows and the app goes on.
-                Assert.DoesNotContain("Panic Alarm Sent", phone.Output);
-                Assert.False(phone.HasExited);
+                var sms = phone.Output.Split("[sms] ");
+                Assert.Equal(2, sms.Length);
+                Assert.StartsWith("to 07700900123: Ann Smith initated a panic alarm at Mary Brown's at ", sms[1]);
+                Assert.Contains("Issue: Client Fell", sms[1]);
             }
         }
 
         [Fact]
-        public void GetDirections_RunsToTheMapWithTheClientsAddress()
+        public void GetDirections_OpensTheMapToTheClientsAddressOnYesOnly()
         {
             using (var server = PhoneDriver.StartServer())
             using (var phone = new PhoneDriver(server.Url))
@@ -185,17 +190,19 @@ namespace CALRILIO.Tests
                 phone.OpenClient("Mary Brown");
                 phone.Send("tap GET DIRECTIONS");
                 phone.WaitFor("Are you sure you want to Navigate to address?");
+                phone.Send("tap No");
+                phone.WaitFor("[PANIC ALARM]");
+                phone.Send("tap GET DIRECTIONS");
+                phone.WaitFor("Are you sure you want to Navigate to address?");
                 phone.Send("tap Yes");
+                phone.WaitFor("[map] Transit to 12 High Street, Leeds, LS6 1AA");
 
-                // Xamarin.Essentials' Map cannot run here, so the phone stops the app at that call.
-                phone.WaitFor("*** The app stopped");
-                phone.WaitFor("at Xamarin.Essentials.Map.OpenAsync");
-                phone.WaitFor("at CALRILIO.TodoItemPageViewModel.Navigate()");
+                Assert.Single(phone.Output.Split("[map] ").Skip(1));
             }
         }
 
         [Fact]
-        public void AddImage_RunsToTheCameraPermission()
+        public void AddImage_OffersTheCameraAndTheAlbum_OnADeviceWithNeither()
         {
             using (var server = PhoneDriver.StartServer())
             using (var phone = new PhoneDriver(server.Url))
@@ -204,10 +211,47 @@ namespace CALRILIO.Tests
                 phone.Send("tap CLOCK-OUT");
                 phone.WaitFor("[ADD IMAGE]");
                 phone.Send("tap ADD IMAGE");
+                phone.WaitFor("[Camera] [Photo Album] [Remove] [Cancel]");
+                phone.Send("tap Camera");
+                phone.WaitFor(":-( No Camera Available.");
+            }
+        }
 
-                // Xamarin.Essentials' Permissions cannot run here, so the phone stops the app there.
-                phone.WaitFor("*** The app stopped");
-                phone.WaitFor("at CALRILIO.ClockoutListPageViewModel.CheckAndRequestCameraPermission()");
+        [Fact]
+        public void DeniedPermissions_StopClockInAndAddImage_AndOpenTheAppSettings()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_DENY=location,camera"))
+            {
+                phone.FirstLogin();
+                phone.WaitFor("GPS Error: ");
+                phone.Send("tap CLOCK-IN");
+                phone.WaitFor("Permission Denied: Click Ok to enable location services");
+                phone.Send("tap OK");
+                phone.WaitFor("[app settings opened]");
+
+                phone.Send("tap CLOCK-OUT");
+                phone.WaitFor("[ADD IMAGE]");
+                phone.Send("tap ADD IMAGE");
+                phone.WaitFor("Permission Denied: Click Ok and enable camera permissions to proceed");
+                phone.Send("tap OK");
+                phone.WaitFor("[app settings opened]");
+                Assert.DoesNotContain("My Clients", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void ClockIn_WithoutAFix_SavesPositionZero()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_GPS="))
+            {
+                phone.FirstLogin();
+                phone.ClockIn("Mary Brown");
+
+                phone.WaitUntil(() => server.Kept("transaction").Count == 1, "the clock-in to reach the server");
+                Assert.Equal(0, (double)server.Kept("transaction").Single()["GPSx"]);
+                Assert.Equal(0, (double)server.Kept("transaction").Single()["GPSy"]);
             }
         }
     }
