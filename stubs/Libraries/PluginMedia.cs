@@ -1,6 +1,8 @@
 // Stand-in for the Plugin.Media package (Xam.Plugin.Media), which no registry serves: the
-// stand-in device has no camera and no photo album, so both report false and a request
-// returns null, as when the user cancels.
+// stand-in device's camera and photo album. Both hold the picture file that the phone setting
+// CALRILIO_PHOTO names, and a request returns it; without the setting the device has neither,
+// and a request returns null, as when the user cancels.
+using System;
 using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
@@ -13,24 +15,33 @@ namespace Plugin.Media
 
         class DeviceMedia : IMedia
         {
+            static string Photo
+            {
+                get
+                {
+                    var photo = Environment.GetEnvironmentVariable("CALRILIO_PHOTO");
+                    return string.IsNullOrEmpty(photo) ? null : photo;
+                }
+            }
+
             public bool IsCameraAvailable
             {
-                get { return false; }
+                get { return Photo != null; }
             }
 
             public bool IsPickPhotoSupported
             {
-                get { return false; }
+                get { return Photo != null; }
             }
 
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
-                return Task.FromResult<MediaFile>(null);
+                return Task.FromResult(Photo == null ? null : new MediaFile(Photo));
             }
 
             public Task<MediaFile> PickPhotoAsync(PickMediaOptions options)
             {
-                return Task.FromResult<MediaFile>(null);
+                return Task.FromResult(Photo == null ? null : new MediaFile(Photo));
             }
         }
     }

@@ -84,7 +84,7 @@ namespace Phone
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("The phone shows no pictures: " + uri);
+            throw new NotSupportedException("The phone fetches no pictures: " + uri);
         }
 
         public IIsolatedStorageFile GetUserStoreForApplication()

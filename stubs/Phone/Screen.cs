@@ -1,8 +1,11 @@
 // Part of the stand-in phone: shows the page as text and finds what the user taps or types into.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace Phone
@@ -10,6 +13,7 @@ namespace Phone
     public static class Screen
     {
         static readonly object printLock = new object();
+        static readonly ConditionalWeakTable<StreamImageSource, string> streamSizes = new ConditionalWeakTable<StreamImageSource, string>();
 
         public static void Print(string text)
         {
@@ -81,6 +85,9 @@ namespace Phone
                 case Button button:
                     text.AppendLine("[" + button.Text + "]");
                     return;
+                case Image image when image.Source != null:
+                    text.AppendLine("(picture: " + Picture(image.Source) + ")");
+                    return;
                 case ListView list:
                     foreach (var row in Rows(list))
                     {
@@ -120,6 +127,32 @@ namespace Phone
                 case ViewCell viewCell when viewCell.View != null:
                     Walk(viewCell.View, text);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// A file picture by its name, a web one by its address (not fetched), a stream by its size.
+        /// </summary>
+        static string Picture(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file:
+                    return file.File;
+                case UriImageSource uri:
+                    return uri.Uri?.ToString();
+                case StreamImageSource stream:
+                    return streamSizes.GetValue(stream, _ =>
+                    {
+                        using (var read = stream.Stream(CancellationToken.None).Result)
+                        using (var bytes = new MemoryStream())
+                        {
+                            read.CopyTo(bytes);
+                            return "photo, " + bytes.Length + " bytes";
+                        }
+                    });
+                default:
+                    return source.ToString();
             }
         }
 

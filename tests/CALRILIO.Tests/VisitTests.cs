@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -215,6 +216,32 @@ namespace CALRILIO.Tests
                 phone.Send("tap Camera");
                 phone.WaitFor(":-( No Camera Available.");
             }
+        }
+
+        [Fact]
+        public void AddImage_ShowsThePhotoFromTheCameraOrTheAlbum_AndRemoveBringsBackTheIcon()
+        {
+            var photo = Path.GetTempFileName();
+            File.WriteAllBytes(photo, new byte[1234]);
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_PHOTO=" + photo))
+            {
+                phone.FirstLogin();
+                phone.Send("tap CLOCK-OUT");
+                phone.WaitFor("(picture: ic_camera.png)");
+                foreach (var source in new[] { "Camera", "Photo Album" })
+                {
+                    phone.Send("tap ADD IMAGE");
+                    phone.WaitFor("[Camera] [Photo Album] [Remove] [Cancel]");
+                    phone.Send("tap " + source);
+                    Assert.DoesNotContain("ic_camera.png", phone.WaitFor("(picture: photo, 1234 bytes)"));
+                    phone.Send("tap ADD IMAGE");
+                    phone.WaitFor("[Camera] [Photo Album] [Remove] [Cancel]");
+                    phone.Send("tap Remove");
+                    phone.WaitFor("(picture: ic_camera.png)");
+                }
+            }
+            File.Delete(photo);
         }
 
         [Fact]
