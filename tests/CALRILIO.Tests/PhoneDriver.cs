@@ -231,11 +231,6 @@ namespace CALRILIO.Tests
             process.WaitForExit((int)Patience.TotalMilliseconds);
         }
 
-        public bool HasExited
-        {
-            get { return process.HasExited; }
-        }
-
         public void Dispose()
         {
             if (!process.HasExited)
