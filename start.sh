@@ -3,7 +3,8 @@
 # Type into the phone: tap TEXT, type LABEL=TEXT, back, quit.
 # Settings: CALRILIO_PORT (server port, 5080), CALRILIO_DATA (phone data folder, ./phone-data),
 # CALRILIO_DEVICE (device id), CALRILIO_GPS ("lat,lon", the device's position fix), CALRILIO_DENY
-# (the permissions denied: location, camera), CALRILIO_PHOTO (the picture file the camera and album hold).
+# (the permissions denied: location, camera), CALRILIO_ASK (the permissions not asked for yet),
+# CALRILIO_NO_SMS (set: no SMS), CALRILIO_PHOTO (the picture file the camera and album hold).
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build stubs/Phone/Phone.csproj -v q -nologo >&2

@@ -102,7 +102,7 @@ namespace CALRILIO
 		public Task<List<Appointment>> GetAppointmentsCLOCKINByLogin()
         {
 			string strSql = "SELECT * FROM [Appointment] WHERE [UniqueID] NOT IN (SELECT UtClientNo FROM [POS_Txn] ) AND " +
-                            "((ResourceIDs Like ?) OR (ResourceIDs Like '%_, ' || ? || '%') OR " +
+                            "((ResourceIDs Like ?) OR ((ResourceIDs || ',') Like '%_, ' || ? || ',%') OR " +
                             "(ResourceIDs Like ? || ',_%')) ORDER BY StartDate asc";
             return database.QueryAsync<Appointment>(strSql, Constants.UserSysID, Constants.UserSysID, Constants.UserSysID);
         }
@@ -111,7 +111,7 @@ namespace CALRILIO
         public Task<List<Appointment>> GetAppointmentsCLOCKOUTByLogin()
         {
             string strSql = "SELECT * FROM [Appointment] WHERE [UniqueID] IN (SELECT UtClientNo FROM [POS_Txn] Group by UtClientNo Having COUNT(*)=1 ) AND " +
-                            "((ResourceIDs Like ?) OR (ResourceIDs Like '%_, ' || ? || '%') OR " +
+                            "((ResourceIDs Like ?) OR ((ResourceIDs || ',') Like '%_, ' || ? || ',%') OR " +
                             "(ResourceIDs Like ? || ',_%')) ORDER BY StartDate asc";
             return database.QueryAsync<Appointment>(strSql, Constants.UserSysID, Constants.UserSysID, Constants.UserSysID);
         }

@@ -264,7 +264,7 @@ namespace CALRILIO
 
 			if (Result == "Camera")
 			{
-				if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+				if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
 				{
 					IsBusy = false;
 					await NavigationService.DisplayMsg(this, ":-( No Camera Available.");
@@ -290,9 +290,10 @@ namespace CALRILIO
 					});
 
 					using (var memoryStream = new MemoryStream())
+					using (var stream = mediaFile.GetStream())
 					{
 						// GetStream returns a new stream, so the copy starts from the first byte.
-						mediaFile.GetStream().CopyTo(memoryStream);
+						stream.CopyTo(memoryStream);
 						Photo = memoryStream.ToArray();
 					}
 				}
@@ -316,8 +317,9 @@ namespace CALRILIO
 						});
 
 						using (var memoryStream = new MemoryStream())
+						using (var stream = mediaFile.GetStream())
 						{
-							mediaFile.GetStream().CopyTo(memoryStream);
+							stream.CopyTo(memoryStream);
 							Photo = memoryStream.ToArray();
 						}
 					}

@@ -269,8 +269,9 @@ namespace CALRILIO
 
                 SyncState = "No data for user";
 
-                //1. Clean User Database to ensure valid User profiles are synced
-                if (await App.Database.CleanUserDb())
+                //1. Clean User Database to ensure valid User profiles are synced; with no connection the
+                //   users stay, so they can still log in, and the fetch below reports the failure
+                if (!bool.Parse(await SyncMaster.GetConnAsync(Constants.GetDataType.CheckConn)) || await App.Database.CleanUserDb())
                 {
                     bool opPass = await SyncMaster.GetDataAsync(Constants.GetDataType.POS_U);
 

@@ -74,12 +74,11 @@ namespace CALRILIO
         {
             await SyncMaster.GetTransDataAsync(Constants.SyncType.transaction);
 
-            // Tracks are sent without waiting, so getUIData can finish before they are done, and
-            // errors from that send do not reach this caller.
-            doTracksSync();
+            // Tracks are sent after the transactions, and errors from that send reach this caller.
+            await doTracksSync();
         }
 
-        async void doTracksSync()
+        async Task doTracksSync()
         {
             await SyncMaster.GetTransDataAsync(Constants.SyncType.tracks);
         }
@@ -245,9 +244,8 @@ namespace CALRILIO
 
 
         /// <summary>
-        /// When the permission is not granted, the request runs on the main thread but is not
-        /// awaited. The status returned is the one checked first, so the first call after a grant
-        /// can still report it as not granted.
+        /// When the permission is not granted, the request runs on the main thread and is awaited,
+        /// so the status returned is the user's answer.
         /// </summary>
         public async Task<PermissionStatus> CheckAndRequestLocationPermission()
         {
@@ -257,7 +255,7 @@ namespace CALRILIO
             {
 
 
-                MainThread.BeginInvokeOnMainThread(async () =>
+                await MainThread.InvokeOnMainThreadAsync(async () =>
 
                 {
 
@@ -383,7 +381,7 @@ namespace CALRILIO
                         {
                             App.MPCancellationToken.Token.ThrowIfCancellationRequested();
 
-                            GetGpsDataCommand.Execute(null);
+                            MainThread.BeginInvokeOnMainThread(() => GetGpsDataCommand.Execute(null));
                             _counter += 1;
                         }
 
@@ -498,9 +496,10 @@ namespace CALRILIO
                             eventStatus = Constants.GetDataType.CustomerAccounts;
                             this.data = opPass;
                             myUserInterfaceUpdateEvent.Invoke(null, null);
-                            // This label is set only when the accounts step runs, even if that
-                            // step failed, so it replaces the failure message.
-                            Syncstate = "Sync Complete";
+                            // This label is set only when the accounts step passed, so a failure
+                            // message stays.
+                            if (opPass)
+                                Syncstate = "Sync Complete";
 
                         }
 
@@ -509,9 +508,7 @@ namespace CALRILIO
             }
             }catch(Exception ex)
             {
-                // The lowercase field is written directly, so no property change is raised and the
-                // error text does not appear in the UI.
-                syncstate = ex.Message;
+                Syncstate = ex.Message;
                 IsBusy = false;
             }
 

@@ -32,7 +32,7 @@ namespace CALRILIO
             JObject result = null;
             JObject jsonData = null;
 
-            HttpClient client = new HttpClient(new NativeMessageHandler());
+            using HttpClient client = new HttpClient(new NativeMessageHandler());
             client.DefaultRequestHeaders.Add("Accept", "application/json");
 
             string url = "";
@@ -55,7 +55,7 @@ namespace CALRILIO
             {
                 // The status code is not checked; an error page that is not JSON fails in
                 // JObject.Parse and is reported as "false".
-                var response = await client.PostAsync(url, sod_content);
+                using var response = await client.PostAsync(url, sod_content);
 
                 string _content = await response.Content.ReadAsStringAsync();
                 result = JObject.Parse(_content);
@@ -67,9 +67,9 @@ namespace CALRILIO
                 // answer of "false" looks the same as no connection.
                 return "false";
             }
-            // Web service responses wrap the payload in a "d" property; a missing "d" throws here,
-            // outside the try.
-            return result["d"].ToString();
+            // Web service responses wrap the payload in a "d" property; a missing "d" is reported
+            // as "false" too.
+            return result["d"]?.ToString() ?? "false";
         }
 
         /// <summary>
@@ -178,12 +178,12 @@ namespace CALRILIO
 
                 string url = Constants.ServerUrl + "/esplus.asmx/sync";
 
-                HttpClient client = new HttpClient(new NativeMessageHandler());
+                using HttpClient client = new HttpClient(new NativeMessageHandler());
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
 
                 var phn_content = new StringContent(jsonObject.ToString(), Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(url, phn_content);
+                using var response = await client.PostAsync(url, phn_content);
 
                 string _content = await response.Content.ReadAsStringAsync();
                 var res = JObject.Parse(_content);
@@ -226,11 +226,11 @@ namespace CALRILIO
             try
             {
                 string result = string.Empty;
-                HttpClient client = new HttpClient(new NativeMessageHandler());
+                using HttpClient client = new HttpClient(new NativeMessageHandler());
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
 
                 var sod_content = new StringContent(jsonObject.ToString(), Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Constants.ServerUrl + "/esplus.asmx/GetJson", sod_content);
+                using var response = await client.PostAsync(Constants.ServerUrl + "/esplus.asmx/GetJson", sod_content);
 
                 string _content = await response.Content.ReadAsStringAsync();
                 // The "d" value is a JSON string that is deserialized below into the wrapper type

@@ -235,8 +235,7 @@ namespace CALRILIO
         }
         /// <summary>
         /// Sms.ComposeAsync opens the device's message composer and does not send the text itself,
-        /// so the confirmation below shows after the composer opens. Any exception is swallowed,
-        /// and the confirmation is then skipped.
+        /// so the message below asks the user to send it. A failure is shown instead.
         /// </summary>
         public async Task SendSms(string messageText, string recipient)
         {
@@ -245,15 +244,15 @@ namespace CALRILIO
                 var message = new SmsMessage(messageText, new[] { recipient });
                 await Sms.ComposeAsync(message);
 
-                await NavigationService.DisplayMsg(this, "Panic Alarm Sent at "+ Constants.getDate());
+                await NavigationService.DisplayMsg(this, "Panic Alarm Message Ready at "+ Constants.getDate() + " - press Send to raise the alarm");
             }
             catch (FeatureNotSupportedException)
             {
-                // Sms is not supported on this device.
+                await NavigationService.DisplayMsg(this, "Panic Alarm Failed: SMS is not supported on this device");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                await NavigationService.DisplayMsg(this, "Panic Alarm Failed: " + ex.Message);
             }
         }
         
@@ -309,8 +308,7 @@ namespace CALRILIO
 
         bool listening;
         /// <summary>
-        /// The flag is set and never cleared here, so the visit is read aloud only once for the
-        /// life of this view model.
+        /// The flag is set while the visit is read aloud, and cleared after it.
         /// </summary>
         void ExecuteDoSpeak()
         {
@@ -323,6 +321,7 @@ namespace CALRILIO
           var  stp = DependencyService.Get<ITextToSpeech>();
             listening = true;
             stp.Speak(SelectedItem.Subject + " "+SelectedItem.Description);
+            listening = false;
             return;
         }
         ICommand doClockin;

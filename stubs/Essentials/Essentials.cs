@@ -3,9 +3,11 @@
 // with only the members the app's compiled code references and the package's enum values.
 //   Geolocation  the device's fix from CALRILIO_GPS ("lat,lon"), none when unset
 //   Geocoding    a geocoding service with no address data: the position as the place's name
-//   Permissions  CALRILIO_DENY lists what the user denied (location, camera); the rest is granted
+//   Permissions  CALRILIO_DENY lists what the user denied (location, camera), CALRILIO_ASK what the
+//                user has not been asked yet and grants when asked; the rest is granted
 //   MainThread   the phone's UI thread, through Xamarin.Forms' platform services
-//   Map, Sms     print the map app or the message composer that they open
+//   Map, Sms     print the map app or the message composer that they open; a device with
+//                CALRILIO_NO_SMS set has no SMS
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -122,23 +124,43 @@ namespace Xamarin.Essentials
             }
         }
 
+        static readonly HashSet<string> asked = new HashSet<string>();
+
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            return Task.FromResult(Denied(new TPermission().Name) ? PermissionStatus.Denied : PermissionStatus.Granted);
+            var name = new TPermission().Name;
+            if (Denied(name))
+            {
+                return Task.FromResult(PermissionStatus.Denied);
+            }
+            lock (asked)
+            {
+                return Task.FromResult(Listed("CALRILIO_ASK", name) && !asked.Contains(name) ? PermissionStatus.Unknown : PermissionStatus.Granted);
+            }
         }
 
         /// <summary>
-        /// The user's answer to the request is the same as the phone's setting.
+        /// The user's answer to the request is the same as the phone's setting; a permission not
+        /// asked yet is granted.
         /// </summary>
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
+            lock (asked)
+            {
+                asked.Add(new TPermission().Name);
+            }
             return CheckStatusAsync<TPermission>();
         }
 
         internal static bool Denied(string name)
         {
-            var denied = Environment.GetEnvironmentVariable("CALRILIO_DENY") ?? "";
-            return denied.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(name, StringComparer.OrdinalIgnoreCase);
+            return Listed("CALRILIO_DENY", name);
+        }
+
+        static bool Listed(string setting, string name)
+        {
+            var names = Environment.GetEnvironmentVariable(setting) ?? "";
+            return names.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(name, StringComparer.OrdinalIgnoreCase);
         }
     }
 
@@ -150,6 +172,11 @@ namespace Xamarin.Essentials
         }
 
         public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
+        {
+            return Device.InvokeOnMainThreadAsync(funcTask);
+        }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
         {
             return Device.InvokeOnMainThreadAsync(funcTask);
         }
@@ -197,6 +224,10 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(SmsMessage message)
         {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CALRILIO_NO_SMS")))
+            {
+                throw new FeatureNotSupportedException();
+            }
             Console.Out.WriteLine("[sms] to " + string.Join(", ", message.Recipients) + ": " + message.Body);
             return Task.CompletedTask;
         }

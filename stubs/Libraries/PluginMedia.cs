@@ -29,6 +29,11 @@ namespace Plugin.Media
                 get { return Photo != null; }
             }
 
+            public bool IsTakePhotoSupported
+            {
+                get { return Photo != null; }
+            }
+
             public bool IsPickPhotoSupported
             {
                 get { return Photo != null; }
@@ -52,6 +57,8 @@ namespace Plugin.Media.Abstractions
     public interface IMedia
     {
         bool IsCameraAvailable { get; }
+
+        bool IsTakePhotoSupported { get; }
 
         bool IsPickPhotoSupported { get; }
 

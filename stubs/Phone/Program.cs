@@ -7,7 +7,8 @@
 // Any other line only prints the page again.
 // Settings come from the environment: CALRILIO_SERVER (the company server's address),
 // CALRILIO_DATA (the phone's data folder) and CALRILIO_DEVICE (the device id); the device's own
-// features (stubs/Essentials, stubs/Libraries) read CALRILIO_GPS, CALRILIO_DENY and CALRILIO_PHOTO.
+// features (stubs/Essentials, stubs/Libraries) read CALRILIO_GPS, CALRILIO_DENY, CALRILIO_ASK,
+// CALRILIO_NO_SMS and CALRILIO_PHOTO.
 using System;
 using System.IO;
 using System.Linq;

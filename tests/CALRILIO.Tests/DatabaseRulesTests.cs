@@ -27,18 +27,19 @@ namespace CALRILIO.Tests
         public async Task ClockInAndClockOutLists_HoldTheUsersCallsByTheirClockCount()
         {
             Constants.UserSysID = "7";
-            foreach (var call in new[] { Call(1, "7"), Call(2, "3, 7"), Call(3, "7,3"), Call(4, "3"), Call(5, "17"), Call(6, "7"), Call(7, "7") })
+            foreach (var call in new[] { Call(1, "7"), Call(2, "3, 7"), Call(3, "7,3"), Call(4, "3"), Call(5, "17"), Call(6, "7"), Call(7, "7"), Call(8, "3, 71"), Call(9, "3, 70, 2"), Call(10, "3, 7, 2") })
             {
                 await db.SaveAppointmentsAsync(call);
             }
             await db.SavePosTxnAsync(Txn("S1", 6, 45));
             await db.SavePosTxnAsync(Txn("S1", 7, 30));
             await db.SavePosTxnAsync(Txn("S1", 7, 0));
+            await db.SavePosTxnAsync(Txn("S1", 9, 30));
 
             var clockIn = (await db.GetAppointmentsCLOCKINByLogin()).Select(a => a.UniqueID);
             var clockOut = (await db.GetAppointmentsCLOCKOUTByLogin()).Select(a => a.UniqueID);
 
-            Assert.Equal(new[] { 1, 2, 3 }, clockIn.OrderBy(id => id));
+            Assert.Equal(new[] { 1, 2, 3, 10 }, clockIn.OrderBy(id => id));
             Assert.Equal(new[] { 6 }, clockOut);
         }
 

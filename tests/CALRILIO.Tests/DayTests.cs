@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using SQLite;
 using Xunit;
 
@@ -149,6 +150,27 @@ namespace CALRILIO.Tests
                 phone.Send("tap CLOCK-IN");
                 phone.WaitFor("* John Green");
             }
+        }
+
+        [Fact]
+        public void ManualSync_AccountsFail_ShowsTheFailure()
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(PhoneDriver.Root, "stubs", "Server", "data.json")));
+            data["tables"].AsObject().Remove("CustomerAccounts");
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, data.ToJsonString());
+            using (var server = PhoneDriver.StartServer())
+            using (var noAccounts = PhoneDriver.StartServer(file))
+            using (var phone = new PhoneDriver(noAccounts.Url, PhoneDriver.WithOpenSession(server)))
+            {
+                phone.WaitFor("[Login]");
+                phone.Login("1001", "1234");
+                phone.WaitFor("[MANUAL SYNC]");
+                phone.Send("tap MANUAL SYNC");
+                phone.WaitFor("Clients Loaded");
+                Assert.DoesNotContain("Sync Complete", phone.WaitFor("Client Accounts Load Filed"));
+            }
+            File.Delete(file);
         }
 
         [Fact]

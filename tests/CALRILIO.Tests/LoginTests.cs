@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Phone;
@@ -80,13 +82,44 @@ namespace CALRILIO.Tests
         }
 
         [Fact]
-        public void ServerDown_UnknownLogin_AsksForTheAdministrator()
+        public void ServerDown_UnknownLogin_AsksForTheAdministrator_AndKeepsTheWorkers()
         {
-            using (var phone = new PhoneDriver(PhoneDriver.NoServer()))
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(PhoneDriver.NoServer(), PhoneDriver.WithOpenSession(server)))
             {
                 phone.WaitFor("[Login]");
-                phone.Login("1001", "1234");
+                phone.Login("1001", "9999");
                 phone.WaitFor("No Connection to Server! Contact Administrator");
+                phone.Login("1001", "1234");
+                phone.WaitFor("Welcome Ann Smith");
+            }
+        }
+
+        [Fact]
+        public void ServerError_UnknownLogin_AsksForTheAdministrator()
+        {
+            var url = PhoneDriver.NoServer();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url + "/");
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = await listener.GetContextAsync();
+                        var error = Encoding.UTF8.GetBytes("{\"Message\":\"There was an error processing the request.\"}");
+                        context.Response.StatusCode = 500;
+                        context.Response.OutputStream.Write(error, 0, error.Length);
+                        context.Response.Close();
+                    }
+                });
+                using (var phone = new PhoneDriver(url))
+                {
+                    phone.WaitFor("[Login]");
+                    phone.Login("1001", "1234");
+                    phone.WaitFor("No Connection to Server! Contact Administrator");
+                }
             }
         }
 

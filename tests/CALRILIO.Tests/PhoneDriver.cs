@@ -69,9 +69,9 @@ namespace CALRILIO.Tests
             }
         }
 
-        public static CompanyServer StartServer()
+        public static CompanyServer StartServer(string dataFile = null)
         {
-            return new CompanyServer(Path.Combine(Root, "stubs", "Server", "data.json"), FreePort());
+            return new CompanyServer(dataFile ?? Path.Combine(Root, "stubs", "Server", "data.json"), FreePort());
         }
 
         /// <summary>

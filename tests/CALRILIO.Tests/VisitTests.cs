@@ -153,6 +153,18 @@ namespace CALRILIO.Tests
             }
         }
 
+        /// <summary>
+        /// On Mary Brown's Client Details, taps PANIC ALARM, Yes and the reason.
+        /// </summary>
+        static void RaisePanicAlarm(PhoneDriver phone, string reason)
+        {
+            phone.Send("tap PANIC ALARM");
+            phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
+            phone.Send("tap Yes");
+            phone.WaitFor("[Client Injured] [Client Deceased] [Client Fell] [Cancel]");
+            phone.Send("tap " + reason);
+        }
+
         [Fact]
         public void PanicAlarm_SendsNothingOnCancel_AndOpensTheSmsWithTheReason()
         {
@@ -161,23 +173,28 @@ namespace CALRILIO.Tests
             {
                 phone.FirstLogin();
                 phone.OpenClient("Mary Brown");
-                phone.Send("tap PANIC ALARM");
-                phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
-                phone.Send("tap Yes");
-                phone.WaitFor("[Client Injured] [Client Deceased] [Client Fell] [Cancel]");
-                phone.Send("tap Cancel");
+                RaisePanicAlarm(phone, "Cancel");
                 phone.WaitFor("[PANIC ALARM]");
-                phone.Send("tap PANIC ALARM");
-                phone.WaitFor("Are you sure you want to raise a PANIC ALARM for Mary Brown");
-                phone.Send("tap Yes");
-                phone.WaitFor("[Client Injured] [Client Deceased] [Client Fell] [Cancel]");
-                phone.Send("tap Client Fell");
-                phone.WaitFor("Panic Alarm Sent at ");
+                RaisePanicAlarm(phone, "Client Fell");
+                phone.WaitFor("Panic Alarm Message Ready at ");
 
                 var sms = phone.Output.Split("[sms] ");
                 Assert.Equal(2, sms.Length);
                 Assert.StartsWith("to 07700900123: Ann Smith initated a panic alarm at Mary Brown's at ", sms[1]);
                 Assert.Contains("Issue: Client Fell", sms[1]);
+            }
+        }
+
+        [Fact]
+        public void PanicAlarm_OnADeviceWithoutSms_SaysItFailed()
+        {
+            using (var server = PhoneDriver.StartServer())
+            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_NO_SMS=1"))
+            {
+                phone.FirstLogin();
+                phone.OpenClient("Mary Brown");
+                RaisePanicAlarm(phone, "Client Fell");
+                phone.WaitFor("Panic Alarm Failed: SMS is not supported on this device");
             }
         }
 
@@ -268,10 +285,10 @@ namespace CALRILIO.Tests
         }
 
         [Fact]
-        public void ClockIn_WithoutAFix_SavesPositionZero()
+        public void ClockIn_WithoutAFix_AsksForLocation_AndSavesPositionZero()
         {
             using (var server = PhoneDriver.StartServer())
-            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_GPS="))
+            using (var phone = new PhoneDriver(server.Url, null, "CALRILIO_GPS=", "CALRILIO_ASK=location"))
             {
                 phone.FirstLogin();
                 phone.ClockIn("Mary Brown");
