@@ -155,7 +155,7 @@ namespace CALRILIO.Tests
         [Fact]
         public void ManualSync_AccountsFail_ShowsTheFailure()
         {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(PhoneDriver.Root, "stubs", "Server", "data.json")));
+            var data = JsonNode.Parse(File.ReadAllText(PhoneDriver.ServerData));
             data["tables"].AsObject().Remove("CustomerAccounts");
             var file = Path.GetTempFileName();
             File.WriteAllText(file, data.ToJsonString());

@@ -69,9 +69,17 @@ namespace CALRILIO.Tests
             }
         }
 
+        /// <summary>
+        /// The server stand-in's data file.
+        /// </summary>
+        public static string ServerData
+        {
+            get { return Path.Combine(Root, "stubs", "Server", "data.json"); }
+        }
+
         public static CompanyServer StartServer(string dataFile = null)
         {
-            return new CompanyServer(dataFile ?? Path.Combine(Root, "stubs", "Server", "data.json"), FreePort());
+            return new CompanyServer(dataFile ?? ServerData, FreePort());
         }
 
         /// <summary>
