@@ -27,9 +27,8 @@ namespace CALRILIO
         public EndOfDayPageViewModel()
         {
             // The stored sum is divided by 60 to give hours, so it is taken to be in minutes: 150
-            // gives "2.5 hrs". The cast to double keeps the fraction that integer division would
-            // drop.
-            TotalHours = ((double)(App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result) / 60).ToString() + " hrs";
+            // gives "2.5 hrs".
+            TotalHours = (App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result / 60).ToString() + " hrs";
             // .Result blocks the constructor until the query finishes, because a constructor
             // cannot await; the counts are ready before the page binds.
             TotalTrans = App.Database.CountTransBySessAsync(Constants.SessionUID).Result.ToString();
@@ -191,7 +190,7 @@ namespace CALRILIO
                         UID = Constants.getGUID(),
                         SessionUID = Constants.SessionUID,
                         CurrencyID = 1,
-                        CurrencyAmount = double.Parse((App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result).ToString()),
+                        CurrencyAmount = App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result,
                         CreatedOn = Constants.getDate(),
                         EODSupervisor = Constants.SupervisorSysID,
                         Sent = 0

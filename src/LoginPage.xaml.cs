@@ -169,9 +169,9 @@ namespace CALRILIO
 			if (sessCount > sessEndCount)
 			{
 				POS_Sess pss = await App.Database.GetPosSessAsync();
-				POS_U usr = await App.Database.GetUserSessAsync(pss.UserID.ToString());
+				POS_U usr = await App.Database.GetUserSessAsync(pss.UserID);
 
-				return usr.Login.ToString();
+				return usr.Login;
 			}
 			else
 			{

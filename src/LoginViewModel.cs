@@ -178,7 +178,7 @@ namespace CALRILIO
                 if (opSESS > opSESSE)
                 {
                     var oldSess = await App.Database.GetPosSessAsync();
-                    var userold = await App.Database.GetUserSessAsync(oldSess.UserID.ToString());
+                    var userold = await App.Database.GetUserSessAsync(oldSess.UserID);
 
 
                     // Globals are loaded from the open session even when a different user signed

@@ -54,17 +54,17 @@ namespace CALRILIO
 
             // Same conversion as end of day: the stored sum divided by 60 gives hours, e.g. 90
             // gives "1.5hrs".
-            TotalHours = "Hours Accrued: " + ((double)(App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result) / 60).ToString() + "hrs ";
+            TotalHours = "Hours Accrued: " + (App.Database.fetchTransSumBySessUID(Constants.SessionUID).Result / 60).ToString() + "hrs ";
             TotalTrans = "Clock-in/out: " + App.Database.CountTransBySessAsync(Constants.SessionUID).Result.ToString();
 
             //sync Trans
-            if (int.Parse(App.Database.CountPendingTransAsync().Result.ToString())  >= 1)
+            if (App.Database.CountPendingTransAsync().Result >= 1)
             {
                 await doSync();
             }
 
             //Sync Sess
-            if (int.Parse(App.Database.CountPendingSessAsync().Result.ToString()) >= 1)
+            if (App.Database.CountPendingSessAsync().Result >= 1)
             {
                 await doSessSync();
             }

@@ -357,7 +357,7 @@ namespace CALRILIO
             txn.AccountNo = SelectedItem.CustomField1;
             // The amount stored for a clock-in is the visit's planned duration in minutes, not
             // money.
-            txn.Amount = double.Parse(getDur().ToString());
+            txn.Amount = getDur();
             txn.CurrencyID = 1;
             txn.CreatedOn = Constants.getDate();
             txn.UtClientNo = SelectedItem.UniqueID.ToString();
