@@ -257,15 +257,13 @@ namespace CALRILIO
         private void resetData()
         {
 
-            string stringvar = "";
-            Constants.UserLogin = stringvar;
-            Constants.Logindate = stringvar;
-            Constants.SessionUID = stringvar;
-            Constants.UserBranchCode = stringvar;
-            Constants.UserBranchCode = stringvar;
-            Constants.UserName = stringvar;
-            Constants.UserSysID = stringvar;
-            Constants.SupervisorSysID = stringvar;
+            Constants.UserLogin = "";
+            Constants.Logindate = "";
+            Constants.SessionUID = "";
+            Constants.UserBranchCode = "";
+            Constants.UserName = "";
+            Constants.UserSysID = "";
+            Constants.SupervisorSysID = "";
 
 
         }

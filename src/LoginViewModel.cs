@@ -345,7 +345,6 @@ namespace CALRILIO
                     // step's success or failure.
                     pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.Appointments);
                     eventStatus = Constants.GetDataType.Appointments;
-                    this.data = data;
                     myUserInterfaceUpdateEvent.Invoke(null, null);
 
                     if (data)
@@ -353,7 +352,6 @@ namespace CALRILIO
                         this.data = false;
                         pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.Customer);
                         eventStatus = Constants.GetDataType.Customer;
-                        this.data = data;
                         myUserInterfaceUpdateEvent.Invoke(null, null);
 
                         if (data)
@@ -362,7 +360,6 @@ namespace CALRILIO
                             pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.CustomerAccounts);
 
                             eventStatus = Constants.GetDataType.CustomerAccounts;
-                            this.data = data;
                             myUserInterfaceUpdateEvent.Invoke(null, null);
 
                             if (data) {
@@ -371,7 +368,6 @@ namespace CALRILIO
                                 pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.POS_U);
 
                                 eventStatus = Constants.GetDataType.POS_U;
-                                this.data = data;
                                 myUserInterfaceUpdateEvent.Invoke(null, null);
 
 
@@ -381,7 +377,6 @@ namespace CALRILIO
                                     pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.POS_UG);
 
                                     eventStatus = Constants.GetDataType.POS_UG;
-                                    this.data = data;
                                     myUserInterfaceUpdateEvent.Invoke(null, null);
 
 
@@ -391,7 +386,6 @@ namespace CALRILIO
                                         pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.AccTypes);
 
                                         eventStatus = Constants.GetDataType.AccTypes;
-                                        this.data = data;
                                         myUserInterfaceUpdateEvent.Invoke(null, null);
 
 
@@ -402,7 +396,6 @@ namespace CALRILIO
                                             pass = data = await SyncMaster.GetDataAsync(Constants.GetDataType.Branch);
 
                                             eventStatus = Constants.GetDataType.Branch;
-                                            this.data = data;
                                             myUserInterfaceUpdateEvent.Invoke(null, null);
 
                                         }
@@ -416,7 +409,7 @@ namespace CALRILIO
                     }
                 }
             }
-            return await Task.FromResult(pass);
+            return pass;
         }
 
 

@@ -203,10 +203,10 @@ namespace CALRILIO
             // Both loads run on pool threads and are not awaited, so OnAppearing returns at once
             // and the tasks are never observed. Any UI updates they make have to reach the main
             // thread through bindings or a dispatcher.
-            var t = Task.Run(async () => { await ViewModel.getUIData(); });
+            Task.Run(async () => { await ViewModel.getUIData(); });
             // timerMP is expected to stop when App.MPCancellationToken is cancelled in
             // OnDisappearing.
-            var v = Task.Run(async () => { await ViewModel.timerMP(); });
+            Task.Run(async () => { await ViewModel.timerMP(); });
         }
 
         protected override void OnDisappearing()

@@ -87,7 +87,7 @@ namespace CALRILIO
         async Task doSessSync()
         {
 
-            var transop = await SyncMaster.GetTransDataAsync(Constants.SyncType.session);
+            await SyncMaster.GetTransDataAsync(Constants.SyncType.session);
         }
 
 
@@ -463,9 +463,7 @@ namespace CALRILIO
                     // partly empty until the next sync succeeds.
                     await App.Database.CleanDbManualSync();
 
-                    bool opStatus;
-
-                    bool opPass = opStatus = await SyncMaster.GetDataAsync(Constants.GetDataType.Appointments);
+                    bool opPass = await SyncMaster.GetDataAsync(Constants.GetDataType.Appointments);
 
                     eventStatus = Constants.GetDataType.Appointments;
                     data = opPass;
@@ -477,19 +475,18 @@ namespace CALRILIO
                     {
                         data = false;
 
-                        opPass = opStatus = await SyncMaster.GetDataAsync(Constants.GetDataType.Customer);
+                        opPass = await SyncMaster.GetDataAsync(Constants.GetDataType.Customer);
 
-                        bool customerLoaded = opPass;
                         eventStatus = Constants.GetDataType.Customer;
-                        this.data = customerLoaded;
+                        this.data = opPass;
                         myUserInterfaceUpdateEvent.Invoke(null, null);
 
 
-                        if (customerLoaded)
+                        if (opPass)
                         {
 
                             this.data = false;
-                            opPass = opStatus = await SyncMaster.GetDataAsync(Constants.GetDataType.CustomerAccounts);
+                            opPass = await SyncMaster.GetDataAsync(Constants.GetDataType.CustomerAccounts);
 
 
 

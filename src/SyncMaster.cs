@@ -3,7 +3,6 @@ using ModernHttpClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -60,9 +59,8 @@ namespace CALRILIO
                 string _content = await response.Content.ReadAsStringAsync();
                 result = JObject.Parse(_content);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
                 // Callers get the string "false" on any network or parse failure, so a server
                 // answer of "false" looks the same as no connection.
                 return "false";
@@ -79,7 +77,6 @@ namespace CALRILIO
         /// <returns></returns>
         public static async Task<bool> GetDataAsync(Constants.GetDataType type)
         {
-            JObject result = new JObject();
             // SODSync returns false on any failure, so callers can report it.
             return await SODSync(GetSODData(type), type);
         }
@@ -94,9 +91,7 @@ namespace CALRILIO
 
             // On a JSON error GetTransData returns an empty object, which is still posted.
             JObject jsonData = await GetTransData(type);
-            bool result = await PostTransSync(jsonData, type);
-
-            return result;
+            return await PostTransSync(jsonData, type);
         }
 
         /// <summary>
@@ -155,9 +150,8 @@ namespace CALRILIO
                         break;
                 }
             }
-            catch (JsonException ex)
+            catch (JsonException)
             {
-                ex.Message.ToString();
             }
 
             return jsonData;
@@ -173,9 +167,6 @@ namespace CALRILIO
         {
             try
             {
-                ResponseJson result = new ResponseJson();
-                result.UID = new List<string>();
-
                 string url = Constants.ServerUrl + "/esplus.asmx/sync";
 
                 using HttpClient client = new HttpClient(new NativeMessageHandler());
@@ -190,11 +181,9 @@ namespace CALRILIO
                 // The "d" value is itself a JSON string holding Response and UID.
                 ResponseJson jcontent = JsonConvert.DeserializeObject<ResponseJson>(res["d"].ToString());
 
-                result.Response = jcontent.Response;
-
                 // Rows are marked only when the server answers exactly "Synchronised"; any other
                 // answer still returns true, and the rows stay pending for the next sync.
-                if (result.Response == "Synchronised")
+                if (jcontent.Response == "Synchronised")
                 {
                     // Only the UIDs the server echoes back are marked, so rows it did not accept
                     // are sent again next time.
@@ -204,14 +193,14 @@ namespace CALRILIO
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure, including one part-way through marking rows, returns false; rows
                 // already marked stay marked.
-                return await Task.FromResult(false);
+                return false;
             }
 
-            return await Task.FromResult(true);
+            return true;
         }
 
         /// <summary>
@@ -320,14 +309,14 @@ namespace CALRILIO
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure (no connection, an answer that is not the table's JSON) is reported
                 // as false, and GetDataAsync hands that on.
                 return false;
             }
 
-            return await Task.FromResult(true);
+            return true;
         }
 
         /// <summary>
@@ -394,9 +383,8 @@ namespace CALRILIO
                         new JProperty("terminalCode", Constants.DevID.Trim()), new JProperty("tableName", "Appointments"));
                 }
             }
-            catch (JsonException ex)
+            catch (JsonException)
             {
-                ex.Message.ToString();
             }
             return jsonData;
         }

@@ -198,13 +198,9 @@ namespace CALRILIO
 
             Placemark mark = new Placemark();
             // Address1, City and PostCode must be non-null, or Trim throws before the map opens.
-            var add1 = SelectedClient.Address1.Trim();
-            var city = SelectedClient.City.Trim();
-            var pcode = SelectedClient.PostCode.Trim();
-
-            mark.Thoroughfare = add1;
-            mark.Locality = city;
-            mark.PostalCode = pcode;
+            mark.Thoroughfare = SelectedClient.Address1.Trim();
+            mark.Locality = SelectedClient.City.Trim();
+            mark.PostalCode = SelectedClient.PostCode.Trim();
 
             // Directions are requested for public transport rather than driving.
             var options = new MapLaunchOptions { NavigationMode = NavigationMode.Transit };
@@ -322,7 +318,6 @@ namespace CALRILIO
             listening = true;
             stp.Speak(SelectedItem.Subject + " "+SelectedItem.Description);
             listening = false;
-            return;
         }
         ICommand doClockin;
         public ICommand DoClockin
