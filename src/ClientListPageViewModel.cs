@@ -81,8 +81,8 @@ namespace CALRILIO
 			// CustomField1 must hold an integer customer id; anything else throws FormatException.
 			int cid = int.Parse(_selectedItem.CustomField1.Trim());
 			var client = App.Database.GetClientAsync(cid);
-			// .Result is safe here only because the task was already awaited; otherwise it would
-			// block the UI thread.
+			// .Result blocks until the client is read, so the page is built from _selectedItem before
+			// the SelectedItem setter clears it.
 			await NavigationService.PushAsync(new TodoItemPageViewModel(_selectedItem, client.Result));
 		}
 
