@@ -47,14 +47,14 @@ namespace CALRILIO
                     };
                     locationLabel.SetBinding(Label.TextProperty, "Location");
 
-                    Label timeZoneLabel = new Label
+                    Label recurrenceLabel = new Label
                     {
                         VerticalTextAlignment = TextAlignment.Start,
                         HorizontalOptions = LayoutOptions.Start,
                         TextColor = Color.ForestGreen,
                         FontSize = 14,
                     };
-                    timeZoneLabel.SetBinding(Label.TextProperty, "RecurrenceInfo");
+                    recurrenceLabel.SetBinding(Label.TextProperty, "RecurrenceInfo");
 
                     Label dateLabel = new Label
                     {
@@ -88,7 +88,7 @@ namespace CALRILIO
                                             Orientation = StackOrientation.Vertical,
                                             HorizontalOptions = LayoutOptions.FillAndExpand,
                                             Children = {
-                                                nameLabel, timeZoneLabel,locationLabel,dateLabel
+                                                nameLabel, recurrenceLabel,locationLabel,dateLabel
                                             }
                                         },checkedCircleImage
                                     }

@@ -344,16 +344,16 @@ namespace CALRILIO
 		}
 
 		/// <summary>
-		/// Uses raw Deflate despite the gzip name, so the output has no gzip header; Decompress
-		/// must be used to read it back.
+		/// Uses raw Deflate, so the output has no gzip header; Decompress must be used to read it
+		/// back.
 		/// </summary>
 		public static byte[] Compress(byte[] data)
 		{
 			using (var output = new MemoryStream())
 			{
-				using (var gzip = new DeflateStream(output, CompressionLevel.Optimal))
+				using (var deflate = new DeflateStream(output, CompressionLevel.Optimal))
 				{
-					gzip.Write(data, 0, data.Length);
+					deflate.Write(data, 0, data.Length);
 				}
 
 				return output.ToArray();
@@ -365,9 +365,9 @@ namespace CALRILIO
 			using (var input = new MemoryStream(data))
 			using (var output = new MemoryStream())
 			{
-				using (var gzip = new DeflateStream(input, CompressionMode.Decompress))
+				using (var deflate = new DeflateStream(input, CompressionMode.Decompress))
 				{
-					gzip.CopyTo(output);
+					deflate.CopyTo(output);
 				}
 
 				return output.ToArray();

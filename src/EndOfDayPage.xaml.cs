@@ -54,7 +54,7 @@ namespace CALRILIO
 	        };
 
 	        // Kept empty; its 80-high cell adds space below the sign-out button.
-	        var SignOff_Button = new StackLayout
+	        var signOffSpacer = new StackLayout
 	        {
 		        Orientation = StackOrientation.Horizontal
 	        };
@@ -84,7 +84,7 @@ namespace CALRILIO
                 Margin = new Thickness(10, 0, 0, 0)
 			});
 
-			var end = new Label
+			var hoursLabel = new Label
 			{
 				VerticalTextAlignment = TextAlignment.End,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -95,9 +95,9 @@ namespace CALRILIO
 			};
 
 			// Text is left empty until a context supplies TotalHours.
-			end.SetBinding(Label.TextProperty, "TotalHours");
+			hoursLabel.SetBinding(Label.TextProperty, "TotalHours");
 
-			Hoursworked.Children.Add(end);
+			Hoursworked.Children.Add(hoursLabel);
 
             trans.Children.Add(new Label
             {
@@ -198,7 +198,7 @@ namespace CALRILIO
 
                     new ViewCell
                     {
-                        View = SignOff_Button,
+                        View = signOffSpacer,
                         Height = 80
                     }
                 }

@@ -19,7 +19,7 @@ namespace CALRILIO
 
         private string syncstate   = string.Empty;
         private string logouttime = string.Empty;
-        private int i = 0;
+        private int openCallWarnings = 0;
 
         /// <summary>
         /// Constructor: Estimates and computes accumulaed session data. Loads data into bindable controls
@@ -162,12 +162,12 @@ namespace CALRILIO
                 IsBusy = false;
                 SyncState = "";
 
-                // The counter i lets the first attempt with an open call stop after the warning; a
+                // The counter lets the first attempt with an open call stop after the warning; a
                 // second press on the same page goes on to the sign-out prompt despite the open
                 // call.
-                if (i == 0)
+                if (openCallWarnings == 0)
                 {
-                    i++;
+                    openCallWarnings++;
                     return;
                 }
 

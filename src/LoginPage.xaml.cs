@@ -80,7 +80,7 @@ namespace CALRILIO
 			var passcode = new EntryCell { Label = "Passcode:", Placeholder = "Enter Passcode", Keyboard = Keyboard.Numeric };
 			passcode.SetBinding(EntryCell.TextProperty, "PasscodeID", BindingMode.TwoWay);
 
-			var btnSync = new Button
+			var btnLogin = new Button
 			{
 				Margin = new Thickness(10, 0, 10, 0),
 				Text = "Login",
@@ -90,9 +90,9 @@ namespace CALRILIO
 				CornerRadius = 20
 			};
 			// Whether the button is enabled follows the CanExecute of the DoLogin command.
-			btnSync.SetBinding(Button.CommandProperty, "DoLogin");
+			btnLogin.SetBinding(Button.CommandProperty, "DoLogin");
 
-			stackVerBtn.Children.Add(btnSync);
+			stackVerBtn.Children.Add(btnLogin);
 
 
 			var act=new ActivityIndicator()
@@ -108,7 +108,7 @@ namespace CALRILIO
 			stackBtn.Children.Add(act);
 
 
-			var label2 = new Label
+			var syncStateLabel = new Label
 			{
 				HorizontalTextAlignment = TextAlignment.Start,
 				VerticalTextAlignment = TextAlignment.Center,
@@ -118,13 +118,13 @@ namespace CALRILIO
 				TextColor = Color.Red,
 				FontSize = 10
 			};
-			stackBtn.Children.Add(label2);
-			label2.SetBinding(Label.TextProperty, "SyncState");
+			stackBtn.Children.Add(syncStateLabel);
+			syncStateLabel.SetBinding(Label.TextProperty, "SyncState");
 
 
 
 
-			var label = new Label
+			var versionLabel = new Label
 			{
 				HorizontalTextAlignment = TextAlignment.Start,
 				VerticalTextAlignment = TextAlignment.Center,
@@ -134,7 +134,7 @@ namespace CALRILIO
 				TextColor = Color.Silver,
 				FontSize = 10
 			};
-			stackVerInfo.Children.Add(label);
+			stackVerInfo.Children.Add(versionLabel);
 
 			// Top padding is 10 only on iOS; Android and Windows Phone get 0.
 			this.Padding = new Thickness(10, Device.OnPlatform<int>(10, 0, 0), 10, 5);

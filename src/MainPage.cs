@@ -148,7 +148,7 @@ namespace CALRILIO
                 VerticalOptions = LayoutOptions.End              
             };
 
-            StackLayout row4 = new StackLayout()
+            StackLayout totals = new StackLayout()
             { 
                 Margin = 5,
                 BackgroundColor = Color.FromHex("#886AEA"),
@@ -157,8 +157,8 @@ namespace CALRILIO
                 HeightRequest = 35,
             
             };
-            row4.Children.Add(hourslbl);
-            row4.Children.Add(totaltranslbl);
+            totals.Children.Add(hourslbl);
+            totals.Children.Add(totaltranslbl);
             StackLayout status = new StackLayout()
             {
                 Margin = 5,
@@ -178,7 +178,7 @@ namespace CALRILIO
                 Spacing = 20,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
-                Children = { indicator, logindatelbl, welcomelbl, profImg, clockIn, clockOut, eDay, btnSync, btnScheduler,shieldImg, row4, status }
+                Children = { indicator, logindatelbl, welcomelbl, profImg, clockIn, clockOut, eDay, btnSync, btnScheduler,shieldImg, totals, status }
             };
 
 			// Only the ScrollView setup is guarded; an exception above this point still escapes

@@ -325,7 +325,7 @@ namespace CALRILIO
             {
                 if (gotoSchedule == null)
                 {
-                    gotoSchedule = new Command(async () => await ExecuteGodoScheduler());
+                    gotoSchedule = new Command(async () => await ExecuteGotoScheduler());
 
                 }
 
@@ -333,7 +333,7 @@ namespace CALRILIO
             }
         }
 
-        private async Task ExecuteGodoScheduler()
+        private async Task ExecuteGotoScheduler()
         {
 
             if (IsBusy)

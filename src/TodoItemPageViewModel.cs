@@ -338,7 +338,7 @@ namespace CALRILIO
                 return;
             IsBusy = true;
 
-            var post = await App.Database.GetGPSAsync();
+            var pos_track = await App.Database.GetGPSAsync();
             var txn = new POS_Txn();
 
             txn.UID = Constants.getGUID();
@@ -365,10 +365,10 @@ namespace CALRILIO
                 txn.GPSx = App.IPos.Latitude;
                 txn.GPSy = App.IPos.Longitude;
             }
-            else if (post != null)
+            else if (pos_track != null)
             {
-                txn.GPSx = post.Lat;
-                txn.GPSy = post.Lon;
+                txn.GPSx = pos_track.Lat;
+                txn.GPSy = pos_track.Lon;
             }
             else
             {
