@@ -37,11 +37,12 @@ namespace CALRILIO
         }
 
         /// <summary>
-        /// Shows the page registered for the model, bound to it.
+        /// Shows a new page of the type registered for the model, bound to it: a page left on the
+        /// stack of a root that SetRoot replaced still has that root as its parent.
         /// </summary>
         public static Task PushAsync(BaseViewModel model)
         {
-            return RootPage.Navigation.PushAsync(SimpleIoC.GetPage(model));
+            return RootPage.Navigation.PushAsync(SimpleIoC.GetPage(model, false));
         }
 
         public static Task PopAsync()

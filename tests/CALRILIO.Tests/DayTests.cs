@@ -106,6 +106,10 @@ namespace CALRILIO.Tests
                 phone.WaitFor("Welcome Ann Smith");
                 phone.WaitUntil(() => server.Kept("session").Count == 2, "the new session to reach the server");
                 Assert.NotEqual(first, (string)server.Kept("session").Last()["UID"]);
+
+                // The pages of the first session's navigation are shown again.
+                phone.SignOut();
+                phone.WaitUntil(() => server.Kept("sessionEnd").Count == 2, "the second session end to reach the server");
             }
         }
 
