@@ -98,11 +98,16 @@ namespace CALRILIO.Tests
         [Fact]
         public void ServerError_UnknownLogin_AsksForTheAdministrator()
         {
-            var url = PhoneDriver.NoServer();
-            using (var listener = new HttpListener())
+            var url = "";
+            using (var listener = PhoneDriver.Listen(port =>
             {
-                listener.Prefixes.Add(url + "/");
-                listener.Start();
+                url = "http://127.0.0.1:" + port;
+                var started = new HttpListener();
+                started.Prefixes.Add(url + "/");
+                started.Start();
+                return started;
+            }))
+            {
                 Task.Run(async () =>
                 {
                     while (listener.IsListening)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -18,6 +19,7 @@ namespace CALRILIO.Tests
     public sealed class PhoneDriver : IDisposable
     {
         public static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
+        static readonly HashSet<int> handedOut = new HashSet<int>();
 
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
@@ -79,7 +81,25 @@ namespace CALRILIO.Tests
 
         public static CompanyServer StartServer(string dataFile = null)
         {
-            return new CompanyServer(dataFile ?? ServerData, FreePort());
+            return Listen(port => new CompanyServer(dataFile ?? ServerData, port));
+        }
+
+        /// <summary>
+        /// Starts a listener on a free loopback port; a port that another socket took between the
+        /// choice and the start is given up for the next.
+        /// </summary>
+        public static T Listen<T>(Func<int, T> start)
+        {
+            for (var tries = 1; ; tries++)
+            {
+                try
+                {
+                    return start(FreePort());
+                }
+                catch (HttpListenerException) when (tries < 10)
+                {
+                }
+            }
         }
 
         /// <summary>
@@ -90,13 +110,25 @@ namespace CALRILIO.Tests
             return "http://127.0.0.1:" + FreePort();
         }
 
+        /// <summary>
+        /// A loopback port that is free now and not handed out before in this run.
+        /// </summary>
         static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                lock (handedOut)
+                {
+                    if (handedOut.Add(port))
+                    {
+                        return port;
+                    }
+                }
+            }
         }
 
         /// <summary>
